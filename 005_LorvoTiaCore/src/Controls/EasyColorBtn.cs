@@ -9,11 +9,15 @@ namespace LorvoTia.Core.Controls
     /// A flat button that holds content: its background shows ColorDefault, and ColorHover while
     /// the pointer is over it.
     /// </summary>
-    public partial class EasyColorBtn : UserControl
+    public class EasyColorBtn : ContentControl
     {
+        static EasyColorBtn()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(EasyColorBtn), new FrameworkPropertyMetadata(typeof(EasyColorBtn)));
+        }
+
         public EasyColorBtn()
         {
-            InitializeComponent();
             Cursor = Cursors.Hand;
             RefreshBackground();
             IsEnabledChanged += EasyColorBtn_IsEnabledChanged;
