@@ -95,7 +95,7 @@ namespace SmartProtect
             }
             else
                 File.Delete(Path.Combine(Path.GetTempPath(), "MsStoreRunnerId.txt"));
-            foreach (var item in new string[] { "MsStoreRunner.exe", "SmartProtect.dll", "Core.dll" })
+            foreach (var item in new string[] { "MsStoreRunner.exe", "MsStoreRunner.dll", "MsStoreRunner.runtimeconfig.json", "SmartProtect.dll", "Core.dll", "BCrypt.Net.dll", "BCrypt.Net-Next.dll", "System.Management.dll", "Microsoft.Windows.SDK.NET.dll", "WinRT.Runtime.dll" })
             {
                 try
                 {
@@ -362,10 +362,8 @@ namespace SmartProtect
             {
                 context = StoreContext.GetDefault();
 
-                IInitializeWithWindow initWindow = (IInitializeWithWindow)(object)context;
-
                 IntPtr windowHandle = Process.GetCurrentProcess().MainWindowHandle;
-                initWindow.Initialize(windowHandle);
+                WinRT.Interop.InitializeWithWindow.Initialize(context, windowHandle);
             }
 
             return context;
@@ -432,6 +430,7 @@ namespace SmartProtect
         }
         private void Init()
         {
+            taskInit = Task.Run(LoadComputerId);
         }
 
         private string InternalComputerId { get; set; }
