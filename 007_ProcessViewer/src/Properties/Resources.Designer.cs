@@ -165,7 +165,7 @@ namespace ProcessViewer.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to There are currently {0} Processes running. Clich !
+        ///   Looks up a localized string similar to There are currently {0} Processes running. Click!.
         /// </summary>
         public static string Result {
             get {
@@ -174,7 +174,7 @@ namespace ProcessViewer.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Shows all running processes, their CPU and memory load, their product and company info..
+        ///   Looks up a localized string similar to Shows all running processes, their CPU and memory load, their product and company info.
         /// </summary>
         public static string SmartToolDescription {
             get {
