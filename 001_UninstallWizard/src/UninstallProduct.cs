@@ -418,9 +418,9 @@ namespace UninstallWizard
                     product.Size = long.Parse(sizeStr);
                 else
                 {
-                    // With no cached size, EstimatedSize (or 0) is stored at once, so the next
-                    // load skips the scan even if it is never run.
-                    product.Size = key.GetValue("EstimatedSize") != null ? (int)key.GetValue("EstimatedSize") : 0;
+                    // With no cached size, EstimatedSize (kept in KiB, or 0) is stored at once, so
+                    // the next load skips the scan even if it is never run.
+                    product.Size = key.GetValue("EstimatedSize") != null ? (int)key.GetValue("EstimatedSize") * 1024L : 0;
                     AppSettings.SetSetting("SIZE." + product.RegKey, product.Size.ToString());
 
                     if (string.IsNullOrEmpty(product.ProgramPath) == false)

@@ -137,7 +137,7 @@ namespace UninstallWizard.Controls
         private void Btn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // Without a valid protection state the dialog is never shown.
-            if (SmartProtect.Protector.eProtectState.Valid != SmartProtect.Protector.Instance.State)
+            if (SmartProtect.Protector.eProtectState.Unlocked != SmartProtect.Protector.Instance.State)
                 return; //original file integrity is broken - not showing UI 
 
             System.Windows.Controls.Control ctrl = new UninstallDlg(Products);
