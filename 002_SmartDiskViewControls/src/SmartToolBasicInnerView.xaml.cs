@@ -174,7 +174,7 @@ namespace SmartDiskView.Controls
         {
             // Drives only change while activated. Otherwise the click does nothing and the current
             // view stays.
-            if (Protector.Instance.State != Protector.eProtectState.Activate)
+            if (Protector.Instance.State != Protector.eProtectState.Unlocked)
             {
                 return;
             }
