@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using LorvoTia.Core.Helpers;
 using LorvoTia.Core.Interfaces;
-using LorvoTia.Core.Reports;
 using BrowserCleaner;
 using PowerSaver;
 using PrivacyShield;
@@ -77,16 +76,16 @@ namespace SmartCheck
 
         private void SmartCtrl_StateChange(object sender, ISmartCheck.SmartCheckStateChangeEventArgs e)
         {
-            // Counts only when a check settles in Ready or Done, so intermediate states leave the
-            // text as it was.
-            if (e.State == ISmartCheck.eSmartCheckState.Ready || e.State == ISmartCheck.eSmartCheckState.Done)
+            // Counts only when a check settles in Checked or Solved, so intermediate states leave
+            // the text as it was.
+            if (e.State == ISmartCheck.eSmartCheckState.Checked || e.State == ISmartCheck.eSmartCheckState.Solved)
             {
                 // Counts every check again each time instead of tracking deltas, so a check moving
-                // from WARN back to OK lowers the total too.
+                // from Bad back to Good lowers the total too.
                 int AllWarnings = 0;
                 foreach (var SmartCheck in SmartChecks)
                 {
-                    if (SmartCheck.ResultState == ISmartCheck.eResultState.WARN)
+                    if (SmartCheck.ResultState == ISmartCheck.eResultState.Bad)
                     {
                         AllWarnings++;
                     }

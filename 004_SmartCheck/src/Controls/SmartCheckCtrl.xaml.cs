@@ -128,21 +128,21 @@ namespace SmartCheck.Controls
             BtnCaption = SmartCheck.BtnCaption;
             switch (e.State)
             {
-                case ISmartCheck.eSmartCheckState.PrepareCheck:
-                case ISmartCheck.eSmartCheckState.PrepareAction:
+                case ISmartCheck.eSmartCheckState.Checking:
+                case ISmartCheck.eSmartCheckState.Solving:
                     PbProgress.Visibility = Visibility.Visible;
-                    // Details stay disabled while a check or action is being prepared, and are
-                    // enabled again in every other state.
+                    // Details stay disabled while a check or action runs, and are enabled again in
+                    // every other state.
                     BtnDetails.Opacity = 0.5;
                     BtnDetails.IsEnabled = false;
                     break;
                 default:
                     ResultText = SmartCheck.Result;
-                    if (SmartCheck.ResultState == ISmartCheck.eResultState.WARN)
+                    if (SmartCheck.ResultState == ISmartCheck.eResultState.Bad)
                     {
                         PbProgress.SetStateWARN();
                     }
-                    else if (SmartCheck.ResultState == ISmartCheck.eResultState.OK)
+                    else if (SmartCheck.ResultState == ISmartCheck.eResultState.Good)
                     {
                         PbProgress.SetStateOK();
                     }
@@ -157,7 +157,7 @@ namespace SmartCheck.Controls
             // Raised before the pending details are shown, so the owner's warning count is updated
             // first. Like ProgressChange, it needs a subscriber.
             StateChange(SmartCheck, e);
-            if (e.State == ISmartCheck.eSmartCheckState.Ready || e.State == ISmartCheck.eSmartCheckState.Done)
+            if (e.State == ISmartCheck.eSmartCheckState.Checked || e.State == ISmartCheck.eSmartCheckState.Solved)
             {
                 // This finishes a details request made before any details existed: the action has
                 // run, and the details open once, after which the flag is cleared.
@@ -179,7 +179,7 @@ namespace SmartCheck.Controls
         {
             // Once a check is done and cannot run again, the action button opens the details
             // instead.
-            if (SmartCheck.State == ISmartCheck.eSmartCheckState.Done && !SmartCheck.ReCheckIsPossible)
+            if (SmartCheck.State == ISmartCheck.eSmartCheckState.Solved && !SmartCheck.ReCheckIsPossible)
             {
                 BtnDetails_Click(null, null);
             }
@@ -200,7 +200,7 @@ namespace SmartCheck.Controls
             else
             {
                 // With no details yet, the check is run first, and Update_StateChange shows the
-                // details when it reaches Ready or Done.
+                // details when it reaches Checked or Solved.
                 TryToShowDetailsAfterAction = true;
                 SmartCheck.StartAction();
             }

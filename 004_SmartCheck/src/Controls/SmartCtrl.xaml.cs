@@ -91,7 +91,7 @@ namespace SmartCheck.Controls
             foreach (var smartCheck in SmartChecks)
             {
                 // Checks in any other state are still busy and are not restarted.
-                if (smartCheck.State == ISmartCheck.eSmartCheckState.Ready || smartCheck.State == ISmartCheck.eSmartCheckState.Done || smartCheck.State == ISmartCheck.eSmartCheckState.Error)
+                if (smartCheck.State == ISmartCheck.eSmartCheckState.Unkown || smartCheck.State == ISmartCheck.eSmartCheckState.Checked || smartCheck.State == ISmartCheck.eSmartCheckState.Solved || smartCheck.State == ISmartCheck.eSmartCheckState.Error)
                 {
                     smartCheck.StartAction();
                 }
@@ -99,15 +99,16 @@ namespace SmartCheck.Controls
         }
 
         /// <summary>
-        /// The button is only enabled when every check is Ready. After a run they stay Done or
-        /// Error, so it stays disabled and the progress ring keeps its final state.
+        /// The button is only enabled while no check has run yet (every check Unkown). After a run
+        /// they stay Checked, Solved or Error, so it stays disabled and the progress ring keeps its
+        /// final state.
         /// </summary>
         private void RefreshCheckAllBtn()
         {
             //check if an action is running
             foreach (var sm in SmartChecks)
             {
-                if (sm.State != ISmartCheck.eSmartCheckState.Ready)
+                if (sm.State != ISmartCheck.eSmartCheckState.Unkown)
                 {
                     BtnCheckAll.IsEnabled = false;
                     return;
@@ -121,13 +122,13 @@ namespace SmartCheck.Controls
 
         private void SmartCheckCtrl_StateChange(object sender, ISmartCheck.SmartCheckStateChangeEventArgs e)
         {
-            if (e.ResultState == ISmartCheck.eResultState.IssueFound)
+            if (e.ResultState == ISmartCheck.eResultState.Bad)
             {
                 OpenIssuesCount++;
             }
             else
             {
-                // Any result other than IssueFound counts as one issue gone, even if no issue was
+                // Any result other than Bad counts as one issue gone, even if no issue was
                 // counted for that check before.
                 OpenIssuesCount--;
                 if (OpenIssuesCount < 0) OpenIssuesCount = 0;
@@ -177,7 +178,7 @@ namespace SmartCheck.Controls
                 MainProgress.SetStateUnknown();
                 foreach (var smartCheck in SmartChecks)
                 {
-                    if (smartCheck.ResultState == ISmartCheck.eResultState.IssueFixed)
+                    if (smartCheck.ResultState == ISmartCheck.eResultState.Good)
                     {
                         MainProgress.SetStateOK();
                         break;
@@ -186,7 +187,7 @@ namespace SmartCheck.Controls
 
                 foreach (var smartCheck in SmartChecks)
                 {
-                    if (smartCheck.ResultState == ISmartCheck.eResultState.IssueFound)
+                    if (smartCheck.ResultState == ISmartCheck.eResultState.Bad)
                     {
                         MainProgress.SetStateWARN();
                         break;
@@ -240,7 +241,7 @@ namespace SmartCheck.Controls
         {
             CheckAll();
             // Runs right after starting the checks, so the button becomes disabled as soon as any
-            // check has left Ready.
+            // check has left Unkown.
             RefreshCheckAllBtn();
         }
 
@@ -274,7 +275,7 @@ namespace SmartCheck.Controls
         /// </summary>
         public void CheckIfUnlocked()
         {
-            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.LicenseValid)
+            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Unlocked)
             {
                 ProGrid.Visibility = System.Windows.Visibility.Collapsed;
             }

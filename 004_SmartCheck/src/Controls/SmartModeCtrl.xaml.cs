@@ -120,9 +120,9 @@ namespace SmartCheck.Controls
 
             SmartMode.StateChange += SmartMode_StateChange;
             // Sets the switch from the mode's current state. The switch is disabled while the mode
-            // is Switching.
+            // is Changing.
             BtnSwitch.IsChecked = SmartMode.State == ISmartMode.eSmartModeState.On;
-            BtnSwitch.IsEnabled = SmartMode.State != ISmartMode.eSmartModeState.Switching;
+            BtnSwitch.IsEnabled = SmartMode.State != ISmartMode.eSmartModeState.Changing;
 
             if (!SmartMode.CtrlAvailable)
             {
@@ -155,7 +155,7 @@ namespace SmartCheck.Controls
         private void Update_StateChange(object sender, ISmartMode.SmartModeStateChangeEventArgs e)
         {
             BtnSwitch.IsChecked = SmartMode.State == ISmartMode.eSmartModeState.On;
-            BtnSwitch.IsEnabled = SmartMode.State != ISmartMode.eSmartModeState.Switching;
+            BtnSwitch.IsEnabled = SmartMode.State != ISmartMode.eSmartModeState.Changing;
             RefreshLogo();
         }
 
@@ -170,7 +170,7 @@ namespace SmartCheck.Controls
         {
             // Without a valid licence a click does not call StartSwitch. The toggle's own checked
             // state is only corrected by the next state change.
-            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.LicenseValid)
+            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Unlocked)
             {
                 SmartMode.StartSwitch();
             }
@@ -178,7 +178,7 @@ namespace SmartCheck.Controls
 
         private void BtnConfig_Click(object sender, RoutedEventArgs e)
         {
-            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.LicenseValid)
+            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Unlocked)
                 ShowDetail(SmartMode, new ShowDetailCtrlEventArgs() { DetailCtrl = SmartMode.ConfigCtrl });
         }
     }

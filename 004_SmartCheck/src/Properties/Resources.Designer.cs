@@ -48,6 +48,42 @@ namespace SmartCheck.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Deletes the cached files of Chrome, Edge and Firefox..
+        /// </summary>
+        public static string BrowserCleanerDescription {
+            get {
+                return ResourceManager.GetString("BrowserCleanerDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Browser Cleaner.
+        /// </summary>
+        public static string BrowserCleanerDisplayName {
+            get {
+                return ResourceManager.GetString("BrowserCleanerDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check.
+        /// </summary>
+        public static string BtnCheck {
+            get {
+                return ResourceManager.GetString("BtnCheck", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Fix.
+        /// </summary>
+        public static string BtnFix {
+            get {
+                return ResourceManager.GetString("BtnFix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Check all.
         /// </summary>
         public static string CheckAll {
@@ -57,11 +93,128 @@ namespace SmartCheck.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Last check: {0:F}.
+        ///   Looks up a localized string similar to Switches to the High performance power plan for the most speed..
+        /// </summary>
+        public static string InstantBoostDescription {
+            get {
+                return ResourceManager.GetString("InstantBoostDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Instant Boost.
+        /// </summary>
+        public static string InstantBoostDisplayName {
+            get {
+                return ResourceManager.GetString("InstantBoostDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Switches to the Power saver power plan to make the battery last longer..
+        /// </summary>
+        public static string PowerSaverDescription {
+            get {
+                return ResourceManager.GetString("PowerSaverDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Power Saver.
+        /// </summary>
+        public static string PowerSaverDisplayName {
+            get {
+                return ResourceManager.GetString("PowerSaverDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Turns off the advertising id, tailored experiences and feedback requests of Windows..
+        /// </summary>
+        public static string PrivacyShieldDescription {
+            get {
+                return ResourceManager.GetString("PrivacyShieldDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Privacy Shield.
+        /// </summary>
+        public static string PrivacyShieldDisplayName {
+            get {
+                return ResourceManager.GetString("PrivacyShieldDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Removes the application paths of programs that no longer exist..
+        /// </summary>
+        public static string RegistryCleanerDescription {
+            get {
+                return ResourceManager.GetString("RegistryCleanerDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Registry Cleaner.
+        /// </summary>
+        public static string RegistryCleanerDisplayName {
+            get {
+                return ResourceManager.GetString("RegistryCleanerDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} fixed.
+        /// </summary>
+        public static string ResultFixed {
+            get {
+                return ResourceManager.GetString("ResultFixed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} found.
+        /// </summary>
+        public static string ResultFound {
+            get {
+                return ResourceManager.GetString("ResultFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Nothing found.
+        /// </summary>
+        public static string ResultNothingFound {
+            get {
+                return ResourceManager.GetString("ResultNothingFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last check: {0}.
         /// </summary>
         public static string SmartCheckCurrent {
             get {
                 return ResourceManager.GetString("SmartCheckCurrent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deletes the files left in your temp folder..
+        /// </summary>
+        public static string SmartCleanerDescription {
+            get {
+                return ResourceManager.GetString("SmartCleanerDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Smart Cleaner.
+        /// </summary>
+        public static string SmartCleanerDisplayName {
+            get {
+                return ResourceManager.GetString("SmartCleanerDisplayName", resourceCulture);
             }
         }
         
@@ -84,11 +237,47 @@ namespace SmartCheck.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Found {0:F} optimizations.
+        ///   Looks up a localized string similar to Found {0} optimizations.
         /// </summary>
         public static string SmartToolResult {
             get {
                 return ResourceManager.GetString("SmartToolResult", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Removes the start-up entries of programs that no longer exist..
+        /// </summary>
+        public static string StartUpBoosterDescription {
+            get {
+                return ResourceManager.GetString("StartUpBoosterDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start-up Booster.
+        /// </summary>
+        public static string StartUpBoosterDisplayName {
+            get {
+                return ResourceManager.GetString("StartUpBoosterDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sets rarely needed Windows services from automatic to manual start..
+        /// </summary>
+        public static string WindowsServicesOptimizerDescription {
+            get {
+                return ResourceManager.GetString("WindowsServicesOptimizerDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Windows Services Optimizer.
+        /// </summary>
+        public static string WindowsServicesOptimizerDisplayName {
+            get {
+                return ResourceManager.GetString("WindowsServicesOptimizerDisplayName", resourceCulture);
             }
         }
     }
