@@ -95,7 +95,7 @@ namespace SmartProtect
             }
             else
                 File.Delete(Path.Combine(Path.GetTempPath(), "MsStoreRunnerId.txt"));
-            foreach (var item in new string[] { "MsStoreRunner.exe", "MsStoreRunner.dll", "MsStoreRunner.runtimeconfig.json", "SmartProtect.dll", "Core.dll", "BCrypt.Net.dll", "BCrypt.Net-Next.dll", "System.Management.dll", "Microsoft.Windows.SDK.NET.dll", "WinRT.Runtime.dll" })
+            foreach (var item in new string[] { "MsStoreRunner.exe", "MsStoreRunner.dll", "MsStoreRunner.runtimeconfig.json", "SmartProtect.dll", "Core.dll", "BCrypt.Net.dll", "BCrypt-Net-Next.dll", "System.Management.dll", "Microsoft.Windows.SDK.NET.dll", "WinRT.Runtime.dll" })
             {
                 try
                 {
