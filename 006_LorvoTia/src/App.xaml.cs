@@ -52,6 +52,7 @@ namespace LorvoTia
         Logger.Instance.Trace("Commandline: " + Environment.CommandLine);
 
         Exit += new ExitEventHandler(App_Exit);
+        Activated += App_Activated;
       }
     }
     private void ActivateRunningInstance()
@@ -70,6 +71,18 @@ namespace LorvoTia
     private void App_Exit(object sender, ExitEventArgs e)
     {
       mutex.ReleaseMutex();
+    }
+
+    /// <summary>
+    /// Once the main window is up: checks for an update and offers to download it.
+    /// </summary>
+    private async void App_Activated(object sender, EventArgs e)
+    {
+      Activated -= App_Activated;
+      await CheckForUpdate();
+      if (helpers.Updater.Instance.IsUpdateAvailable
+        && MessageBox.Show(LorvoTia.Properties.Resources.AutoUpdateText, LorvoTia.Properties.Resources.AutoUpdateTitle, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+        await helpers.Updater.Instance.StartDownload();
     }
     #endregion
 

@@ -1,9 +1,11 @@
 using SmartProtect;
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media.Imaging;
 using LorvoTia.Controls;
 using LorvoTia.Core;
 using LorvoTia.Core.Helpers;
@@ -26,6 +28,7 @@ namespace LorvoTia
       MessageBox.ShowMessageBox += MessageBox_ShowMessageBox;
       Core.Firework.DispatchFire += ShowFirework;
       UnlockableWindow.CheckIfUnlockedMainWindow += CheckIfUnlocked;
+      helpers.Updater.Instance.DownloadComplete += UpdateDownloadComplete;
       Closing += MainWindow_Closing;
 
       Deactivated += MainWindow_Deactivated;
@@ -54,17 +57,20 @@ namespace LorvoTia
 
     private void MainWindow_Loaded(object sender, RoutedEventArgs e)
     {
+      BtnPro.ImgSrc = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, "BtnPro.png")));
       CheckIfUnlocked();
 
       // additionally	wire	up	the	smarttools	menu change
       Headline.SmartToolsMenu.ShowSmartTool += SmartToolsMenu_ShowSmartTool;
+
+      ShowWelcomeDlg();
     }
 
     private void ShowWelcomeDlg()
     {
       Dialogs.ShowModal(new WelcomeCtrl(), Application.Current.MainWindow.Title);
 
-      if (Protector.Instance.State == Protector.eProtectState.free)
+      if (Protector.Instance.State == Protector.eProtectState.Locked)
       {
         var lastDlgTimeStr = AppSettings.GetSetting("welcomeDlgLastTime", "0");
 
@@ -93,7 +99,7 @@ namespace LorvoTia
       CurrentCtrl = e.Ctrl;
 
       // change protect image
-      if (e.IsProTool && Protector.Instance.State == Protector.eProtectState.free)
+      if (e.IsProTool && Protector.Instance.State == Protector.eProtectState.Locked)
         ProGrid.Visibility = Visibility.Visible;
       else
         ProGrid.Visibility = Visibility.Collapsed;
@@ -144,7 +150,7 @@ namespace LorvoTia
     #region Unlock Methods
     public void CheckIfUnlocked()
     {
-      if (Protector.Instance.State == Protector.eProtectState.pro)
+      if (Protector.Instance.State == Protector.eProtectState.Unlocked)
         ProGrid.Visibility = Visibility.Collapsed;
 
       Headline.CheckIfUnlocked();

@@ -73,7 +73,7 @@ namespace LorvoTia.Properties
     }
 
     /// <summary>
-    ///   Looks up a localized string similar to Mehr Informationen.
+    ///   Looks up a localized string similar to More information.
     /// </summary>
     public static string InfoAdditional {
       get {
@@ -82,7 +82,7 @@ namespace LorvoTia.Properties
     }
 
     /// <summary>
-    ///   Looks up a localized string similar to AGB.
+    ///   Looks up a localized string similar to Terms and conditions.
     /// </summary>
     public static string InfoAGB {
       get {
@@ -181,7 +181,7 @@ namespace LorvoTia.Properties
     }
 
     /// <summary>
-    ///   Looks up a localized string similar to TuneItUp!.
+    ///   Looks up a localized string similar to LorvoTia.
     /// </summary>
     public static string Title {
       get {
