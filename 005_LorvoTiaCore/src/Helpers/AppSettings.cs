@@ -16,19 +16,13 @@ namespace LorvoTia.Core.Helpers
         private static Dictionary<string, string> settings;
 
         /// <summary>
-        /// The LorvoTia folder under the user's application data, shared with the log file.
+        /// The LorvoTia folder under the user's application data, shared with the log file;
+        /// created once, on first use.
         /// </summary>
-        public static string DataDirectory
-        {
-            get
-            {
-                string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LorvoTia");
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
-        }
+        public static readonly string DataDirectory = Directory.CreateDirectory(
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LorvoTia")).FullName;
 
-        private static string SettingsFile => Path.Combine(DataDirectory, "settings.json");
+        private static readonly string SettingsFile = Path.Combine(DataDirectory, "settings.json");
 
         public static string PatchID => GetSetting("PatchID", "LorvoTia");
 
