@@ -243,13 +243,6 @@ namespace SmartDiskView.Controls
                     BtnSubline.Text = Path.Combine(BtnSubline.Text, prev, name);
                 }
 
-                // The parent is a drive root, so it gets a trailing separator as its own Path
-                // lacks one.
-                if (item.Parent.Parent == null)
-                {
-                    BtnSubline.Text += Path.DirectorySeparatorChar;
-                }
-
                 BtnSubline.Visibility = Visibility.Visible;
             }
         }

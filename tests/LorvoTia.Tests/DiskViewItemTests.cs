@@ -18,7 +18,7 @@ namespace LorvoTia.Tests
                 string sub1 = Directory.CreateDirectory(Path.Combine(root, "sub1")).FullName;
                 File.WriteAllBytes(Path.Combine(sub1, "b.bin"), new byte[200]);
                 string sub2 = Directory.CreateDirectory(Path.Combine(sub1, "sub2")).FullName;
-                File.WriteAllBytes(Path.Combine(sub2, "c.bin"), new byte[300]);
+                File.WriteAllBytes(Path.Combine(sub2, ".c.bin"), new byte[300]); // hidden on Linux
                 Directory.CreateSymbolicLink(Path.Combine(sub1, "link"), outside);
                 File.CreateSymbolicLink(Path.Combine(root, "filelink.bin"), Path.Combine(outside, "big.bin"));
 

@@ -10,12 +10,12 @@ namespace SmartDiskView.FileSystem
     public class DiskViewItem
     {
         /// <summary>
-        /// Links and junctions are reparse points: skipping them keeps the scan from following
-        /// them. Hidden and system files count.
+        /// Hidden and system files count; of the reparse points, ScanFolder skips only links and
+        /// junctions, so that the scan follows none of them.
         /// </summary>
         private static readonly EnumerationOptions ScanOptions = new EnumerationOptions()
         {
-            AttributesToSkip = FileAttributes.ReparsePoint,
+            AttributesToSkip = 0,
             IgnoreInaccessible = true
         };
 
@@ -61,6 +61,8 @@ namespace SmartDiskView.FileSystem
             {
                 foreach (FileSystemInfo entry in new DirectoryInfo(Path).EnumerateFileSystemInfos("*", ScanOptions))
                 {
+                    if (entry.Attributes.HasFlag(FileAttributes.ReparsePoint) && entry.LinkTarget != null)
+                        continue;
                     if (entry is FileInfo file)
                     {
                         Size += file.Length;
