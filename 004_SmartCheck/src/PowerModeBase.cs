@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using LorvoTia.Core.Interfaces;
@@ -7,7 +8,8 @@ namespace SmartCheck
 {
     /// <summary>
     /// A mode that is On while its power scheme is the active one. Switching on activates the
-    /// scheme, switching off activates Balanced; Unknown when powercfg cannot be run.
+    /// scheme, switching off activates Balanced; Unknown when powercfg cannot be run. The modes
+    /// share the active scheme, so after any switch every mode takes its state from it again.
     /// </summary>
     public abstract class PowerModeBase : ISmartMode
     {
@@ -19,7 +21,8 @@ namespace SmartCheck
             DisplayName = displayName;
             Description = description;
             Scheme = scheme;
-            State = ReadState();
+            State = StateOf(PowerScheme.GetActive());
+            SchemeSet += SchemeSet_Refresh;
         }
 
         public string Id => GetType().Name;
@@ -39,6 +42,11 @@ namespace SmartCheck
         public event SmartModeStateChangeEventHandler StateChange;
 
         /// <summary>
+        /// Raised off the UI thread with the active scheme after a mode has set it.
+        /// </summary>
+        private static event Action<string> SchemeSet;
+
+        /// <summary>
         /// Goes Changing, sets the scheme off the UI thread and then reads the state again; false
         /// while a switch runs.
         /// </summary>
@@ -51,17 +59,29 @@ namespace SmartCheck
             Task.Run(() =>
             {
                 PowerScheme.SetActive(scheme);
-                SetState(ReadState());
+                string active = PowerScheme.GetActive();
+                SetState(StateOf(active));
+                SchemeSet?.Invoke(active);
             });
             return true;
         }
 
-        private eSmartModeState ReadState()
+        private eSmartModeState StateOf(string active)
         {
-            string active = PowerScheme.GetActive();
             if (active == null)
                 return eSmartModeState.Unknown;
             return active == Scheme ? eSmartModeState.On : eSmartModeState.Off;
+        }
+
+        /// <summary>
+        /// Raises StateChange when the active scheme changed this mode's state; a mode whose own
+        /// switch still runs stays Changing.
+        /// </summary>
+        private void SchemeSet_Refresh(string active)
+        {
+            var state = StateOf(active);
+            if (State != eSmartModeState.Changing && state != State)
+                SetState(state);
         }
 
         private void SetState(eSmartModeState state)
