@@ -9,11 +9,7 @@ namespace BCrypt.Net
 {
     public enum SaltRevision
     {
-        Revision2,
-        Revision2A,
-        Revision2B,
-        Revision2X,
-        Revision2Y
+        Revision2B
     }
 
     public static class BCrypt
@@ -21,22 +17,11 @@ namespace BCrypt.Net
         private const int WorkFactor = 10;
 
         /// <summary>
-        /// Hashes with a new salt of the given revision, such as $2b$ for Revision2B.
+        /// Hashes with a new $2b$ salt, the revision that Protector asks for.
         /// </summary>
         public static string HashString(string text, SaltRevision saltRevision)
         {
-            char revision = saltRevision switch
-            {
-                SaltRevision.Revision2B => 'b',
-                SaltRevision.Revision2X => 'x',
-                SaltRevision.Revision2Y => 'y',
-                _ => 'a'
-            };
-            string salt = Next.GenerateSalt(WorkFactor, revision);
-            // the first revision has no letter: $2$ in place of $2a$
-            if (saltRevision == SaltRevision.Revision2)
-                salt = salt.Remove(2, 1);
-            return Next.HashPassword(text, salt);
+            return Next.HashPassword(text, Next.GenerateSalt(WorkFactor, 'b'));
         }
 
         public static bool Verify(string text, string hash)
