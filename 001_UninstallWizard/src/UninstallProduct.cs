@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -74,7 +75,8 @@ namespace UninstallWizard
         {
             get
             {
-                return UninstallProduct.TryFromRegKey(RegHelper.OpenRegistryKeyByFullName(this.RegKey), true) != null;
+                using (RegistryKey key = RegHelper.OpenRegistryKeyByFullName(this.RegKey))
+                    return UninstallProduct.TryFromRegKey(key, true) != null;
             }
         }
 
@@ -113,7 +115,7 @@ namespace UninstallWizard
                             continue;
                     }
 
-                    RegistryKey regKey = key.OpenSubKey(subkeyName);
+                    using RegistryKey regKey = key.OpenSubKey(subkeyName);
                     if (regKey != null)
                     {
                         // Entries flagged SystemComponent = 1 are hidden parts and are skipped; a
@@ -191,7 +193,7 @@ namespace UninstallWizard
 
                     // Subkeys that fail to open are skipped, and so are those TryFromRegKey
                     // rejects; only usable products are yielded.
-                    RegistryKey regKey = key.OpenSubKey(subkeyName);
+                    using RegistryKey regKey = key.OpenSubKey(subkeyName);
                     if (regKey != null)
                     {
                         UninstallProduct product = UninstallProduct.TryFromRegKey(regKey);
@@ -284,7 +286,8 @@ namespace UninstallWizard
                     return product;
 
                 product.Manufacturer = (string)key.GetValue("Publisher");
-                if (DateTime.TryParse((string)key.GetValue("InstallDate"), out DateTime installDate))
+                if (DateTime.TryParseExact((string)key.GetValue("InstallDate"), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime installDate) ||
+                    DateTime.TryParse((string)key.GetValue("InstallDate"), out installDate))
                     product.InstallDate = installDate;
                 string iconPath = (string)key.GetValue("DisplayIcon");
                 if (string.IsNullOrEmpty(iconPath) == false)
@@ -486,7 +489,7 @@ namespace UninstallWizard
         /// <summary>
         /// Strips dotted version numbers and the leftovers around them. For example, "App 10.2.1
         /// (x64)" becomes "App (x64)", and "Tool - v1.0" becomes "Tool". The trims are repeated
-        /// because each strip can expose new spaces, dashes or a trailing 'v'.
+        /// because each strip can expose new spaces, dashes or a lone 'v' at either end.
         /// </summary>
         private static string CleanUpDisplayName(string name)
         {
@@ -498,7 +501,7 @@ namespace UninstallWizard
             while (name.Contains("  "))
                 name = name.Replace("  ", " ");
             name = name.Trim(new char[] { ' ' });
-            name = name.Trim(new char[] { 'v' });
+            name = Regex.Replace(name, @"^v\b|\bv$", "");
             name = name.Trim(new char[] { '-' });
             name = name.Trim(new char[] { ' ' });
             name = name.Trim(new char[] { '-' });
@@ -518,7 +521,7 @@ namespace UninstallWizard
                 return path.Trim();
 
             if (path.ToLower().Contains("msiexec"))
-                return "msiexe.exe";
+                return "msiexec.exe";
 
             while (!File.Exists(path) && path.Length > 4)
                 path = path.Substring(0, path.Length - 1);

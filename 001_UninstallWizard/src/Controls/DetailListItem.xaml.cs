@@ -42,8 +42,7 @@ namespace UninstallWizard.Controls
                 }
                 AlreadyLoaded = true;
                 DataContext = DataSource;
-                // DataSource is dereferenced here even though it was null-checked just above.
-                if (DataSource.DisplaySeparator)
+                if (DataSource != null && DataSource.DisplaySeparator)
                 {
                     // Doubles the height so the category header fits above the product row.
                     this.Height = this.Height * 2;

@@ -20,7 +20,7 @@ namespace UninstallWizard.Controls
         /// </summary>
         private static volatile bool ProductsLoaded = false;
         private static List<UninstallProduct> Products;
-        private Task loadTask;
+        private static Task loadTask;
         private volatile bool _kill = false;
 
         private Task sizeTask;
@@ -30,8 +30,8 @@ namespace UninstallWizard.Controls
 		{
 			this.InitializeComponent();
 
-            // loadTask always starts out null in a new instance, so only the static flag prevents
-            // a second load.
+            // loadTask is static as well, so only the first instance loads; a later one shows the
+            // same list once that load has finished.
             if (!ProductsLoaded && loadTask == null)
             {
                 loadTask = Task.Factory.StartNew(() => 
@@ -39,6 +39,8 @@ namespace UninstallWizard.Controls
                     LoadProducts(this); 
                 });
             }
+            else
+                loadTask.ContinueWith(t => Dispatcher.BeginInvoke(new Delegate_OnLoaded(OnLoaded), null), TaskContinuationOptions.OnlyOnRanToCompletion);
 		}
 
         /// <summary>
@@ -73,6 +75,8 @@ namespace UninstallWizard.Controls
                 {
                     foreach (UninstallProduct p in Products)
                     {
+                        if (self._kill)
+                            break;
                         if (p.SizeTask != null)
                         {
                             p.SizeTask.RunSynchronously();
