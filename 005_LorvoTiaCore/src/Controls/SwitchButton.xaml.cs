@@ -27,11 +27,7 @@ namespace LorvoTia.Core.Controls
         private void SwitchButton_Loaded(object sender, RoutedEventArgs e)
         {
             ImgOn.Source = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, "SwitchOn.png")));
-            ImgOff.Source = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, "SwitchOff.png")));
-
-            // Re-runs the setter so the visible image matches a value set from XAML or binding,
-            // since those bypass the CLR setter.
-            IsChecked = IsChecked;
+            ImgOff.Source = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, IsLocked ? "SwitchOffLocked.png" : "SwitchOff.png")));
         }
 
         public static RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent(
@@ -39,10 +35,10 @@ namespace LorvoTia.Core.Controls
         public event RoutedEventHandler Click { add { AddHandler(ClickEvent, value); } remove { RemoveHandler(ClickEvent, value); } }
 
         public static readonly DependencyProperty IsCheckedProperty =
-DependencyProperty.Register("IsChecked", typeof(bool), typeof(SwitchButton), new PropertyMetadata(false));
+DependencyProperty.Register("IsChecked", typeof(bool), typeof(SwitchButton), new PropertyMetadata(false, IsChecked_Changed, (d, value) => ((SwitchButton)d).IsLocked ? false : value));
 
         public static readonly DependencyProperty IsLockedProperty =
-DependencyProperty.Register("IsLocked", typeof(bool), typeof(SwitchButton), new PropertyMetadata(false));
+DependencyProperty.Register("IsLocked", typeof(bool), typeof(SwitchButton), new PropertyMetadata(false, IsLocked_Changed));
 
         /// <summary>
         /// Locking forces the switch off and shows the locked off-image. Unlocking brings back the
@@ -51,45 +47,52 @@ DependencyProperty.Register("IsLocked", typeof(bool), typeof(SwitchButton), new 
         public bool IsLocked
         {
             get { return (bool)GetValue(IsLockedProperty); }
-            set
-            {
-                SetValue(IsLockedProperty, value);
-                if (value)
-                {
-                    ImgOff.Source = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, "SwitchOffLocked.png")));
+            set { SetValue(IsLockedProperty, value); }
+        }
 
-                    if(IsChecked)
-                        IsChecked = false;
-                } else
-                {
-                    ImgOff.Source = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, "SwitchOff.png")));
-                }
-                    
+        /// <summary>
+        /// Runs for every change, from code, XAML, binding or style alike.
+        /// </summary>
+        private static void IsLocked_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            SwitchButton self = (SwitchButton)d;
+            if ((bool)e.NewValue)
+            {
+                self.ImgOff.Source = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, "SwitchOffLocked.png")));
+
+                if(self.IsChecked)
+                    self.IsChecked = false;
+            }
+            else
+            {
+                self.ImgOff.Source = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, "SwitchOff.png")));
             }
         }
+
         public bool IsChecked
         {
             get { return (bool)GetValue(IsCheckedProperty); }
             set
             {
                 // While locked only false is accepted. Setting true is silently ignored, and the
-                // images stay as they are.
+                // images stay as they are; a true from XAML, binding or style is coerced to false.
                 if (!IsLocked || value == false)
-                {
                     SetValue(IsCheckedProperty, value);
-                    if (value == false)
-                    {
-                        ImgOn.Visibility = Visibility.Hidden;
-                        ImgOff.Visibility = Visibility.Visible;
-                    }
-                    else
-                    {
-                        ImgOn.Visibility = Visibility.Visible;
-                        ImgOff.Visibility = Visibility.Hidden;
-                    }
-                }
+            }
+        }
 
-               
+        private static void IsChecked_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            SwitchButton self = (SwitchButton)d;
+            if ((bool)e.NewValue == false)
+            {
+                self.ImgOn.Visibility = Visibility.Hidden;
+                self.ImgOff.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                self.ImgOn.Visibility = Visibility.Visible;
+                self.ImgOff.Visibility = Visibility.Hidden;
             }
         }
 
