@@ -85,8 +85,10 @@ namespace SmartCheck
         }
 
         /// <summary>
-        /// Reports progress 0, runs the check or the fix, and reports progress 1 once the result is
-        /// set, whatever happened; a failure gives Error with its message as Result.
+        /// Reports progress 0, runs the check or the fix, and reports progress 1 once the result and
+        /// the final state are set, whatever happened; a failure gives Error with its message as
+        /// Result. The state comes first, so the combined ring has its final state after the check
+        /// all button is enabled again.
         /// </summary>
         private void Run(bool fix)
         {
@@ -115,11 +117,11 @@ namespace SmartCheck
                 ResultState = eResultState.Unkown;
                 newState = eSmartCheckState.Error;
             }
-            ReportProgress(1);
             lock (stateLock)
             {
                 SetState(newState);
             }
+            ReportProgress(1);
         }
 
         private void SetState(eSmartCheckState state)

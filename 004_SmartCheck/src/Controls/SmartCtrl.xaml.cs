@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Controls;
 using LorvoTia.Core;
 using LorvoTia.Core.Controls;
@@ -99,16 +100,15 @@ namespace SmartCheck.Controls
         }
 
         /// <summary>
-        /// The button is only enabled while no check has run yet (every check Unkown). After a run
-        /// they stay Checked, Solved or Error, so it stays disabled and the progress ring keeps its
-        /// final state.
+        /// The button is enabled whenever no check is busy, that is every check is Unkown, Checked,
+        /// Solved or Error, the states CheckAll starts again.
         /// </summary>
         private void RefreshCheckAllBtn()
         {
             //check if an action is running
             foreach (var sm in SmartChecks)
             {
-                if (sm.State != ISmartCheck.eSmartCheckState.Unkown)
+                if (sm.State != ISmartCheck.eSmartCheckState.Unkown && sm.State != ISmartCheck.eSmartCheckState.Checked && sm.State != ISmartCheck.eSmartCheckState.Solved && sm.State != ISmartCheck.eSmartCheckState.Error)
                 {
                     BtnCheckAll.IsEnabled = false;
                     return;
@@ -158,17 +158,14 @@ namespace SmartCheck.Controls
                 combinedProgress += p;
             }
 
-            // Average over only the checks that have reported so far. With two checks at 0.5 and
-            // 1.0 the ring shows 75. A check that has not reported yet does not pull the average
-            // down.
-            combinedProgress /= _progressObjects.Keys.Count;
+            // Average over the checks that have reported and the running ones that have not yet,
+            // which count as 0. With two checks at 0.5 and 1.0 the ring shows 75.
+            combinedProgress /= _progressObjects.Keys.Count + SmartChecks.Count(c => (c.State == ISmartCheck.eSmartCheckState.Checking || c.State == ISmartCheck.eSmartCheckState.Solving) && !_progressObjects.ContainsKey(c));
 
             MainProgress.Value = combinedProgress * 100;
 
 
 
-            // Reaching 1 can happen before a later check has reported its first progress, since
-            // only reporting checks are averaged.
             if (combinedProgress >= 1)
             {
                 //clear dic when ready
