@@ -68,7 +68,9 @@ namespace LorvoTia
 
     private void ShowWelcomeDlg()
     {
-      Dialogs.ShowModal(new WelcomeCtrl(), Application.Current.MainWindow.Title);
+      // A Locked user sees it at most every ten days, below; any other user at every start.
+      if (Protector.Instance.State != Protector.eProtectState.Locked)
+        Dialogs.ShowModal(new WelcomeCtrl(), Application.Current.MainWindow.Title);
 
       if (Protector.Instance.State == Protector.eProtectState.Locked)
       {
