@@ -74,6 +74,7 @@ namespace ProcessViewer
 				{
 					if (!Items[index].IsFresh(currentRefreshCycle))
 					{
+						Items[index].Dispose();
 						Items.RemoveAt(index);
 					}
 					else
@@ -175,7 +176,8 @@ namespace ProcessViewer
 
 		/// <summary>
 		/// Linear search by process id; a new row is created on its first cycle and its first
-		/// DeltaMs is its whole processor time so far.
+		/// DeltaMs is 0, since its processor time so far was not spent in this cycle. The Process
+		/// of a known row is released, the row keeps its own.
 		/// </summary>
 		private ProcessItem AddIfNeeded(Process proc)
 		{
@@ -184,6 +186,7 @@ namespace ProcessViewer
 				if (item.IsBased(proc))
 				{
 					item.Refresh(currentRefreshCycle);
+					proc.Dispose();
 					return item;
 				}
 			}
@@ -239,7 +242,7 @@ namespace ProcessViewer
 	/// <summary>
 	/// One row of the list, wrapping a Process and keeping a 60-slot ring of its CPU shares.
 	/// </summary>
-	public class ProcessItem
+	public class ProcessItem : IDisposable
 	{
 		private Process baseProc;
 		private UInt64 CurrentRefreshCycle;
@@ -282,6 +285,7 @@ namespace ProcessViewer
 				Parent = parent;
 
 				baseProc = proc;
+				LastTotalProcessorTime = proc.TotalProcessorTime;
 
 				Name = proc.ProcessName;
 
@@ -362,6 +366,14 @@ namespace ProcessViewer
 				Valid = false;
 			}
 		}
+		/// <summary>
+		/// Releases the wrapped process when the row is dropped.
+		/// </summary>
+		public void Dispose()
+		{
+			baseProc.Dispose();
+		}
+
 		public bool IsFresh(UInt64 currentRefreshCycle)
 		{
 			// Non-short-circuit & is used; both sides are plain booleans.

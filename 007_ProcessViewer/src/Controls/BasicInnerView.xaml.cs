@@ -75,7 +75,7 @@ namespace ProcessViewer.Controls
 				System.Windows.MessageBoxResult r = LorvoTia.Core.MessageBox.WorkingThreadShowConfirmation(ProcessViewer.Properties.Resources.TerminatenConfirmation, TerminateConfirmationHeadline, false);
 				if (r == System.Windows.MessageBoxResult.OK)
 				{
-					Processes.SelectedItem.Terminate();
+					Processes.SelectedItem?.Terminate();
 					// Refreshes at once so the ended process leaves the list and selection is
 					// recomputed.
 					Processes.Refresh();

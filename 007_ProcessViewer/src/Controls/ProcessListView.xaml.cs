@@ -27,6 +27,8 @@ namespace ProcessViewer.Controls
             ProcessItems.SetListView( this);
             ItemList.ItemsSource = ProcessItems;
             Loaded += ProcessListView_Loaded;
+            // The timer stops while the view is out of the visual tree and starts again on Loaded.
+            Unloaded += (sender, e) => dispatcherTimer?.Stop();
         }
         private void ProcessListView_Loaded(object sender, RoutedEventArgs e)
         {
@@ -56,6 +58,8 @@ namespace ProcessViewer.Controls
                 }
                 ShowSort();
             }
+            else
+                dispatcherTimer?.Start();
         }
         private void DispatcherTimer_Tick(object sender,
         EventArgs e)
