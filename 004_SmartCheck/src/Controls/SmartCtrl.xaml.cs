@@ -92,11 +92,16 @@ namespace SmartCheck.Controls
             foreach (var smartCheck in SmartChecks)
             {
                 // Checks in any other state are still busy and are not restarted.
-                if (smartCheck.State == ISmartCheck.eSmartCheckState.Unkown || smartCheck.State == ISmartCheck.eSmartCheckState.Checked || smartCheck.State == ISmartCheck.eSmartCheckState.Solved || smartCheck.State == ISmartCheck.eSmartCheckState.Error)
+                if (IsSettled(smartCheck))
                 {
                     smartCheck.StartAction();
                 }
             }
+        }
+
+        private static bool IsSettled(ISmartCheck smartCheck)
+        {
+            return smartCheck.State == ISmartCheck.eSmartCheckState.Unkown || smartCheck.State == ISmartCheck.eSmartCheckState.Checked || smartCheck.State == ISmartCheck.eSmartCheckState.Solved || smartCheck.State == ISmartCheck.eSmartCheckState.Error;
         }
 
         /// <summary>
@@ -108,7 +113,7 @@ namespace SmartCheck.Controls
             //check if an action is running
             foreach (var sm in SmartChecks)
             {
-                if (sm.State != ISmartCheck.eSmartCheckState.Unkown && sm.State != ISmartCheck.eSmartCheckState.Checked && sm.State != ISmartCheck.eSmartCheckState.Solved && sm.State != ISmartCheck.eSmartCheckState.Error)
+                if (!IsSettled(sm))
                 {
                     BtnCheckAll.IsEnabled = false;
                     return;
