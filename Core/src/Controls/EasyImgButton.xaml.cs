@@ -6,7 +6,7 @@ using System.Windows.Media;
 namespace LorvoTia.Core.Controls
 {
     /// <summary>
-    /// Interaction logic for EasyImgBtn.xaml
+    /// Interaction logic for EasyImgButton.xaml
     /// </summary>
     public partial class EasyImgButton : UserControl
     {
