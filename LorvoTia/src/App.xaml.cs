@@ -102,17 +102,17 @@ namespace LorvoTia
 
     private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
-      Logger.Instance.Exception(e.Exception, "Crash with Exception (MainThread): ", shoWMesgBox: true, showBackup: true);
+      Logger.Instance.Exception(e.Exception, "Crash with Exception (MainThread): ", showMessageBox: true, showBackup: true);
     }
 
     private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
     {
-      Logger.Instance.Exception((Exception)e.ExceptionObject, "Crash with Exception (WorkerThread): ", shoWMesgBox: true, showBackup: true);
+      Logger.Instance.Exception((Exception)e.ExceptionObject, "Crash with Exception (WorkerThread): ", showMessageBox: true, showBackup: true);
     }
 
     private void TaskScheduler_UnobservedTaskException(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)
     {
-      Logger.Instance.Exception(e.Exception, "Crash with Exception (TaskScheduler) : ", shoWMesgBox: true, showBackup: true);
+      Logger.Instance.Exception(e.Exception, "Crash with Exception (TaskScheduler) : ", showMessageBox: true, showBackup: true);
     }
 
     private static string GetSplashScreenFileName()

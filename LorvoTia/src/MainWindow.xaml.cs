@@ -52,7 +52,7 @@ namespace LorvoTia
       {
         UATracker.Instance?.Close();
       }
-      catch (Exception _e) { Logger.Instance.Exception(_e, "Error UA Tracker Close", shoWMesgBox: false, showBackup: false); }
+      catch (Exception _e) { Logger.Instance.Exception(_e, "Error UA Tracker Close", showMessageBox: false, showBackup: false); }
     }
 
     private void MainWindow_Loaded(object sender, RoutedEventArgs e)

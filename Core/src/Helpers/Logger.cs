@@ -34,10 +34,10 @@ namespace LorvoTia.Core.Helpers
             Write("ERROR", text);
         }
 
-        public void Exception(Exception e, string text, bool shoWMesgBox = false, bool showBackup = false)
+        public void Exception(Exception e, string text, bool showMessageBox = false, bool showBackup = false)
         {
             Write("EXCEPTION", text + " " + e);
-            if (shoWMesgBox)
+            if (showMessageBox)
                 LorvoTia.Core.MessageBox.WorkingThreadShowInformation(text + Environment.NewLine + e.Message, "LorvoTia");
         }
 

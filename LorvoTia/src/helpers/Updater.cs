@@ -110,7 +110,7 @@ namespace LorvoTia.helpers
                   }
                   catch(Exception _e)
                   {
-                    Logger.Instance.Exception(_e, "Updater", shoWMesgBox: false, showBackup: false);
+                    Logger.Instance.Exception(_e, "Updater", showMessageBox: false, showBackup: false);
                     CurrentUpdate = null;
                   }
                 }
@@ -119,7 +119,7 @@ namespace LorvoTia.helpers
           }
           catch (WebException  webEx)
           {
-            Logger.Instance.Exception(webEx, "Updater webEx", shoWMesgBox: false, showBackup: false);
+            Logger.Instance.Exception(webEx, "Updater webEx", showMessageBox: false, showBackup: false);
           }
         }
       }
