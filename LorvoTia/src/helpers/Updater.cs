@@ -77,10 +77,10 @@ namespace LorvoTia.helpers
       if (checkURL.Contains("?"))
         template = template.Replace("?", "&");
 
-      var requestUlr = string.Format(template, checkURL, AppSettings.PatchID, Globals.MainExeVersion);
+      var requestUrl = string.Format(template, checkURL, AppSettings.PatchID, Globals.MainExeVersion);
 
-      Logger.Instance.Info("Check for update: " + requestUlr);
-      return requestUlr;
+      Logger.Instance.Info("Check for update: " + requestUrl);
+      return requestUrl;
     }
 
     public bool IsUpdateAvailable => CurrentUpdate != null;
@@ -91,14 +91,14 @@ namespace LorvoTia.helpers
       {        
         Logger.Instance.Trace("Check for update online");
         CheckedForUpdate = true;
-        var requestUlr = BuildRequestURL();
+        var requestUrl = BuildRequestURL();
 
-        if (!string.IsNullOrEmpty(requestUlr))
+        if (!string.IsNullOrEmpty(requestUrl))
         {
-          var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(requestUlr);
+          var request = WebRequest.Create(requestUrl);
           try
           {
-            using (var webResponse = (HttpWebResponse)await request.GetResponseAsync())
+            using (var webResponse = await request.GetResponseAsync())
             {
               using (Stream stream = webResponse.GetResponseStream())
               {
