@@ -46,9 +46,7 @@ namespace LorvoTia
         Logger.Instance.Trace("Is64BitProcess: " + Environment.Is64BitProcess.ToString());
         Logger.Instance.Trace("Is64BitOperatingSystem: " + Environment.Is64BitOperatingSystem.ToString());
 
-        var myFVI = Globals.MainExeVersion;
-
-        Logger.Instance.Trace("Version: " + myFVI);
+        Logger.Instance.Trace("Version: " + Globals.MainExeVersion);
         Logger.Instance.Trace("Commandline: " + Environment.CommandLine);
 
         Exit += new ExitEventHandler(App_Exit);

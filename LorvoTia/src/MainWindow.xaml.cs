@@ -60,7 +60,7 @@ namespace LorvoTia
       BtnPro.ImgSrc = new BitmapImage(new Uri(Path.Combine(Globals.AbsoluteResourcesDirectory, "BtnPro.png")));
       CheckIfUnlocked();
 
-      // additionally	wire	up	the	smarttools	menu change
+      // additionally wire up the smarttools menu change
       Headline.SmartToolsMenu.ShowSmartTool += SmartToolsMenu_ShowSmartTool;
 
       ShowWelcomeDlg();
