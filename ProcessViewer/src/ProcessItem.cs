@@ -50,7 +50,6 @@ namespace ProcessViewer
 		public void Refresh()
 		{
 			currentRefreshCycle++;
-			double TotalCpuTimeMs = 0;
 			DateTime newTime = DateTime.Now;
 			if(LastTime != DateTime.MinValue)
 			{
@@ -63,7 +62,7 @@ namespace ProcessViewer
 						// this cycle and then dropped as stale.
 						if(proc.Id != 0)
 						{
-							TotalCpuTimeMs += AddIfNeeded(proc).DeltaMs;
+							AddIfNeeded(proc);
 						}
 					}
 					catch (Exception) { }
@@ -317,16 +316,16 @@ namespace ProcessViewer
 			}
 		}
 		/// <summary>
-		/// The argument is the elapsed time multiplied by core count, not a CPU total. A zero value
-		/// gives an infinite or NaN load without throwing.
+		/// availableCpuTimeMs is the elapsed time multiplied by core count. A zero value gives an
+		/// infinite or NaN load without throwing.
 		/// </summary>
-		public void RecalculateUsage(double TotalCpuTimeMs)
+		public void RecalculateUsage(double availableCpuTimeMs)
 		{
 			try
 			{
-				CPULoadValue = DeltaMs / TotalCpuTimeMs;
+				CPULoadValue = DeltaMs / availableCpuTimeMs;
 
-				LastMinuteUsages[CurrentLastMinuteUsageIndex] = CPULoadValue; ;
+				LastMinuteUsages[CurrentLastMinuteUsageIndex] = CPULoadValue;
 				CurrentLastMinuteUsageIndex++;
 				if (CurrentLastMinuteUsageIndex == 60)
 				{
@@ -438,17 +437,17 @@ namespace ProcessViewer
 						string pathRoot = System.IO.Path.GetPathRoot(Path);
 						string dirName = System.IO.Path.GetDirectoryName(Path).TrimEnd(System.IO.Path.DirectorySeparatorChar);
 						_DisplayPath = System.IO.Path.Combine(pathRoot, "...");
-						string backThree = "";
-						string back4 = "";
-						// back4 keeps the last tail that still fit, since backThree has already
+						string tail = "";
+						string fittingTail = "";
+						// fittingTail keeps the last tail that still fit, since tail has already
 						// grown past the limit when the loop exits.
-						while(_DisplayPath.Length + fileName.Length + backThree.Length < 140)
+						while(_DisplayPath.Length + fileName.Length + tail.Length < 140)
 						{
-							back4 = backThree;
-							backThree = System.IO.Path.Combine(System.IO.Path.GetFileName(dirName), backThree);
+							fittingTail = tail;
+							tail = System.IO.Path.Combine(System.IO.Path.GetFileName(dirName), tail);
 							dirName = System.IO.Path.GetDirectoryName(dirName).TrimEnd(System.IO.Path.DirectorySeparatorChar);
 						}
-						_DisplayPath = System.IO.Path.Combine(_DisplayPath, back4, fileName);
+						_DisplayPath = System.IO.Path.Combine(_DisplayPath, fittingTail, fileName);
 					}
 				}
 				return _DisplayPath;
