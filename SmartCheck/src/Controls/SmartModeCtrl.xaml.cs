@@ -56,9 +56,9 @@ namespace SmartCheck.Controls
 
         ISmartMode SmartMode { get; set; }
         public event ShowDetailEventHandler ShowDetail;
-        public SmartModeCtrl(ISmartMode smartCheck)
+        public SmartModeCtrl(ISmartMode smartMode)
         {
-            SmartMode = smartCheck;
+            SmartMode = smartMode;
 
             DataContext = this;
 
