@@ -67,7 +67,7 @@ namespace UninstallWizard.Controls
             {
                 // OrderBy is stable, so after the second sort the items are grouped by category
                 // and stay alphabetical within each category.
-                Products = UninstallProduct.AllProducts(self.SmartCheck_ProgressChange).OrderBy(m => m.DisplayName).OrderBy(m => m.Category).ToList();
+                Products = UninstallProduct.AllProducts(self.AllProducts_ProgressChange).OrderBy(m => m.DisplayName).OrderBy(m => m.Category).ToList();
                 
                 // Sizes are computed one after another on a single long-running task; each product
                 // signals SizeCheckDone on its own.
@@ -97,7 +97,7 @@ namespace UninstallWizard.Controls
             PbProgress.SetProgressDispatched(Progress * 100, Properties.Resources.Progress, false);
         }
 
-        private void SmartCheck_ProgressChange(double Progress)
+        private void AllProducts_ProgressChange(double Progress)
         {
             this.Dispatcher.BeginInvoke(new Update_ProgressChangeDelegate(this.Update_ProgressChange), Progress);
         }

@@ -40,10 +40,10 @@ namespace UninstallWizard.Controls
 
             ItemList.ItemsSource = Products;
 
-            this.Loaded += new System.Windows.RoutedEventHandler(this.DetailCtrl_Loaded);
+            this.Loaded += new System.Windows.RoutedEventHandler(this.UninstallView_Loaded);
         }
 
-        private void DetailCtrl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void UninstallView_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             // Takes the ScrollViewer from the template; this only works while it stays the first
             // visual child.
