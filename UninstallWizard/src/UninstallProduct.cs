@@ -545,14 +545,14 @@ namespace UninstallWizard
                 int pathIndex = commandline.IndexOf(path);
                 if (pathIndex >= 0)
                 {
-                    if (((pathIndex == 0) || (commandline[pathIndex - 1] != '"')))
+                    if (pathIndex == 0 || commandline[pathIndex - 1] != '"')
                     {
                         commandline = commandline.Insert(pathIndex, @"""");
                         pathIndex++;
                     }
 
-                    if (((pathIndex + path.Length) == commandline.Length) || (commandline[(pathIndex + path.Length)] != '"'))
-                        commandline = commandline.Insert((pathIndex + path.Length), @"""");
+                    if (pathIndex + path.Length == commandline.Length || commandline[pathIndex + path.Length] != '"')
+                        commandline = commandline.Insert(pathIndex + path.Length, @"""");
                 }
 
                 bool uninstalled = true;
@@ -572,17 +572,17 @@ namespace UninstallWizard
                         // Progress is judged by polling the registry every 500 ms, not by the
                         // process exit. Some uninstallers hand off to another process and exit
                         // early.
-                        while ((uninstalled == true))
+                        while (uninstalled)
                         {
                             Thread.Sleep(500);
                             uninstalled = this.IsInstalled;
 
-                            if ((uninstallCancel != null) && (uninstallCancel.Invoke() == true))
+                            if (uninstallCancel != null && uninstallCancel.Invoke())
                             {
                                 retryQuotes = false;
                                 break;
                             }
-                            else if ((waitTime == 0) && (retryQuotes == false) && (process.HasExited == true) && (process.ExitCode != 0))
+                            else if (waitTime == 0 && !retryQuotes && process.HasExited && process.ExitCode != 0)
                             {
                                 Logger.Instance.Error("Error uninstalling: " + commandline);
                                 commandline = commandline.Insert(0, @"""");
